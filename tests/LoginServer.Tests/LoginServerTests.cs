@@ -43,6 +43,7 @@ namespace LoginServer.Tests
                 using (GameAccountDb db = new GameAccountDb(App.Connection))
                 {
                     Assert.Equal(1, db.TbaCCount.Single(t => t.UserName == "login").LoginCount);
+                    Assert.NotEqual("pw", db.TbaCCount.Single(t => t.UserName == "login").Password);
                 }
                 Assert.Equal(ErrorCode.NotFoundUser, Login("bad").Code);
             }
@@ -95,7 +96,7 @@ namespace LoginServer.Tests
                 Assert.Equal(ErrorCode.Success, begin.Code);
                 Assert.Equal("battle", begin.BattleServer.Host);
                 Assert.Equal(3000, begin.BattleServer.Port);
-                //其他测试的战斗服可能还在断开中，它们的空位也会被占满，但这个已满的不再接受
+                //其他测试的战斗服的空位也会先被占满
                 SpinWait.SpinUntil(() => (begin = BeginBattle(602, 1)).Code != ErrorCode.Success || begin.BattleServer.ServerID == battleServerID, 5000);
                 Assert.Equal(ErrorCode.NotFoundBattleServer, begin.Code);
             }
@@ -195,9 +196,6 @@ namespace LoginServer.Tests
             return Gate.Ask<L2G_GetLastBattle>(new G2L_GetLastBattle() { UserID = userID });
         }
 
-        /// <summary>
-        /// 一个TCP连接，一行一条消息: "Normal <协议类型名> <JSON>"
-        /// </summary>
         private sealed class Peer : IDisposable
         {
             private readonly TcpClient tcp = new TcpClient() { ReceiveTimeout = 5000 };

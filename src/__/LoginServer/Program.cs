@@ -5,9 +5,6 @@ namespace LoginServer
 {
     public class Program
     {
-        /// <summary>
-        /// LoginServer [port] [connection]
-        /// </summary>
         public static void Main(string[] args)
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 1900;

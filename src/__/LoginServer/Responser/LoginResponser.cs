@@ -1,5 +1,6 @@
 using DataBaseContext;
 using LoginServer.Managers;
+using Microsoft.AspNetCore.Identity;
 using Proto;
 using ServerUtility;
 using System;
@@ -32,10 +33,10 @@ namespace LoginServer.Responsers
             using (GameAccountDb db = new GameAccountDb(Appliaction.Current.Connection))
             {
                 TbaCCount user = (from t in db.TbaCCount
-                                  where t.UserName == request.UserName && t.Password == request.Password
+                                  where t.UserName == request.UserName
                                   select t).SingleOrDefault();
 
-                if (user == null)
+                if (user == null || new PasswordHasher<TbaCCount>().VerifyHashedPassword(null, user.Password, request.Password ?? "") == PasswordVerificationResult.Failed)
                 {
                     return new S2C_Login() { Code = ErrorCode.NotFoundUser };
                 }

@@ -1,5 +1,6 @@
 using DataBaseContext;
 using LoginServer.Managers;
+using Microsoft.AspNetCore.Identity;
 using Proto;
 using ServerUtility;
 using System;
@@ -47,7 +48,7 @@ namespace LoginServer.Responsers
                 TbaCCount user = new TbaCCount()
                 {
                     UserName = request.UserName,
-                    Password = request.Password,
+                    Password = new PasswordHasher<TbaCCount>().HashPassword(null, request.Password),
                     CreateDateTime = DateTime.UtcNow,
                     LoginCount = 0,
                     LastLoginDateTime = DateTime.UtcNow,
