@@ -14,7 +14,7 @@ namespace LoginServer.Tests
 {
     public class LoginServerTests
     {
-        private static readonly Appliaction App = StartServer();
+        private static readonly Application App = StartServer();
         private static readonly Peer Gate = RegisterGate(1);
 
         [Fact]
@@ -153,9 +153,9 @@ namespace LoginServer.Tests
             }
         }
 
-        private static Appliaction StartServer()
+        private static Application StartServer()
         {
-            Appliaction app = new Appliaction(0, "Data Source=" + Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db"));
+            Application app = new Application(0, "Data Source=" + Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db"));
             app.Start();
             return app;
         }

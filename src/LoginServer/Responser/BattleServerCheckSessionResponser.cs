@@ -14,7 +14,7 @@ namespace LoginServer.Responsers
         }
         public override L2B_CheckSession DoResponse(B2L_CheckSession request, Client client)
         {
-            if (Appliaction.Current.GetSession(request.UserID) == request.SessionKey)
+            if (Application.Current.GetSession(request.UserID) == request.SessionKey)
             {
                 return new L2B_CheckSession() { Code = ErrorCode.Success };
             }

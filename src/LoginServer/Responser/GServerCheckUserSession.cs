@@ -15,7 +15,7 @@ namespace LoginServer
 
         public override L2G_CheckUserSession DoResponse(G2L_CheckUserSession request, Client client)
         {
-            if (Appliaction.Current.GetSession(request.UserID) == request.Session)
+            if (Application.Current.GetSession(request.UserID) == request.Session)
             {
                 return new L2G_CheckUserSession() { Code = ErrorCode.Success };
             }

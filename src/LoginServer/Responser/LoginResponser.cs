@@ -30,7 +30,7 @@ namespace LoginServer.Responsers
                 return new S2C_Login() { Code = ErrorCode.ErrorServerVersion };
             }
 
-            using (GameAccountDb db = new GameAccountDb(Appliaction.Current.Connection))
+            using (GameAccountDb db = new GameAccountDb(Application.Current.Connection))
             {
                 TbaCCount user = (from t in db.TbaCCount
                                   where t.UserName == request.UserName
@@ -48,7 +48,7 @@ namespace LoginServer.Responsers
                         rng.GetBytes(sessionBytes);
                     }
                     string session = BitConverter.ToString(sessionBytes).Replace("-", "");
-                    Appliaction.Current.SetSession(user.ID, session);
+                    Application.Current.SetSession(user.ID, session);
                     //刷新登录时间和计数
                     user.LastLoginDateTime = DateTime.UtcNow;
                     user.LoginCount += 1;
@@ -72,7 +72,7 @@ namespace LoginServer.Responsers
                         ServerMapping battleMapping = XSingleton<ServerManager>.Singleton.GetBattleServerMappingByServerID(battleServerInfo.BattleServerID);
                         if (battleMapping != null)
                         {
-                            Client battleClient = Appliaction.Current.GetServerConnectByClientID(battleMapping.ClientID);
+                            Client battleClient = Application.Current.GetServerConnectByClientID(battleMapping.ClientID);
                             if (battleClient != null)
                             {
                                 XNet.Libs.Net.Message message = NetProtoTool.ToNetMessage(MessageClass.Normal, c);

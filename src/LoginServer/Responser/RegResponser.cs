@@ -35,7 +35,7 @@ namespace LoginServer.Responsers
                 return new S2C_Reg() { Code = ErrorCode.ParameterError };
             }
 
-            using (GameAccountDb db = new GameAccountDb(Appliaction.Current.Connection))
+            using (GameAccountDb db = new GameAccountDb(Application.Current.Connection))
             {
                 int count = (from t in db.TbaCCount
                              where t.UserName == request.UserName
@@ -64,7 +64,7 @@ namespace LoginServer.Responsers
                     rng.GetBytes(sessionBytes);
                 }
                 string session = BitConverter.ToString(sessionBytes).Replace("-", "");
-                Appliaction.Current.SetSession(user.ID, session);
+                Application.Current.SetSession(user.ID, session);
 
                 ServerMapping mapping = XSingleton<ServerManager>.Singleton.GetGateServerMappingByServerID(user.ServerID);
 

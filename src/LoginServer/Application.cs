@@ -8,13 +8,13 @@ using XNet.Libs.Net;
 
 namespace LoginServer
 {
-    public class Appliaction
+    public class Application
     {
         private readonly SocketServer server;
         private readonly Dictionary<string, IResponser> responsers = new Dictionary<string, IResponser>();
         private readonly ConcurrentDictionary<int, string> sessions = new ConcurrentDictionary<int, string>();
 
-        public Appliaction(int port, string connection)
+        public Application(int port, string connection)
         {
             Connection = connection;
             server = new SocketServer(port);
@@ -22,7 +22,7 @@ namespace LoginServer
             Current = this;
         }
 
-        public static Appliaction Current { get; private set; }
+        public static Application Current { get; private set; }
         public string Connection { get; private set; }
         public int Port { get { return server.Port; } }
 
@@ -47,7 +47,7 @@ namespace LoginServer
             {
                 db.Database.EnsureCreated();
             }
-            foreach (Type type in typeof(Appliaction).Assembly.GetTypes())
+            foreach (Type type in typeof(Application).Assembly.GetTypes())
             {
                 HandleTypeAttribute attribute = type.GetCustomAttribute<HandleTypeAttribute>();
                 if (attribute != null)
