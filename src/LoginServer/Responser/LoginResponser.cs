@@ -54,7 +54,7 @@ namespace LoginServer.Responsers
                     user.LoginCount += 1;
                     db.SubmitChanges();
                     //顺便返回服务器列表
-                    ServerMapping mapping = XSingleton<ServerManager>.Singleton.GetGateServerMappingByServerID((int)user.ServerID);
+                    ServerMapping mapping = XSingleton<ServerManager>.Singleton.GetGateServerMappingByServerID(user.ServerID);
 
                     if (mapping == null)
                     {
